@@ -34,11 +34,10 @@ namespace csKioskRollPrt
                 {
                     PrinterHelper printerHelper = new PrinterHelper();
 
-                    printerHelper.NewPrintQrBarCode(codeGubun, datastring, pport, portspeed,jment01,jment02,jment03);
+                    bool printed = printerHelper.NewPrintQrBarCode(codeGubun, datastring, pport, portspeed,jment01,jment02,jment03);
 
-                    // Exit code 0 only means the speed parsed and no exception reached Main, not
-                    // that a slip was printed.
-                    Environment.Exit(0);
+                    // Exit code 0 only when a slip was printed.
+                    Environment.Exit(printed ? 0 : 1);
                 }
                 else
                 {
@@ -99,8 +98,7 @@ namespace csKioskRollPrt
 
                         break;
 
-                    // Main ignores this return value, so false here still ends the process with
-                    // exit code 0.
+                    // Main exits with 1 when this returns false.
                     default: return false;
 
                 }

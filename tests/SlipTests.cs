@@ -46,6 +46,8 @@ namespace csKioskRollPrt.Tests
             Assert.Contains(new IndexOutOfRangeException().Message, output);
 
             Assert.Equal(1, Run("QRcode", "Kim_12345", "/tmp/kiosk-printer", "fast", "a", "b", "c").Item1);
+            Assert.Equal(1, Run("QRcode", "Kim_12345", "/nonexistent/printer", "9600", "a", "b", "c").Item1);
+            Assert.Equal(1, Print("Pdf417").Item1);
         }
 
         // Starts the program as the kiosk does and returns its exit code and console output.
