@@ -51,7 +51,6 @@ namespace CsnPrinterLibs
 
         public static void Port_ClosePort(int handle)
         {
-            ports[handle].BaseStream.Flush();
             ports[handle].Close();
             ports.Remove(handle);
         }
