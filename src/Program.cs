@@ -62,8 +62,8 @@ namespace csKioskRollPrt
         /// </summary>
         public bool NewPrintQrBarCode(string codeGubun, string data, string port, int portSpeed, string jMent01, string jMent02, string jMent03 = "")
         {
-            // The port is opened before codeGubun is checked, so an unknown code still opens it,
-            // and an exception thrown while printing skips Port_ClosePort.
+            // The port is opened before codeGubun is checked, so an unknown code still opens it;
+            // that case and an exception thrown while printing close it again.
             handle = CsnPrinterLibs.CsnPrinterLibs.Port_OpenCOMIO(port, portSpeed, 0, 0, 8, 0);
 
             try
@@ -99,7 +99,9 @@ namespace csKioskRollPrt
                         break;
 
                     // Main exits with 1 when this returns false.
-                    default: return false;
+                    default:
+                        if (handle != 0) CsnPrinterLibs.CsnPrinterLibs.Port_ClosePort(handle);
+                        return false;
 
                 }
 
@@ -107,6 +109,7 @@ namespace csKioskRollPrt
             }
             catch (Exception)
             {
+                CsnPrinterLibs.CsnPrinterLibs.Port_ClosePort(handle);
                 return false;
             }
         }

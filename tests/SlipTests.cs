@@ -48,6 +48,7 @@ namespace csKioskRollPrt.Tests
             Assert.Equal(1, Run("QRcode", "Kim_12345", "/tmp/kiosk-printer", "fast", "a", "b", "c").Item1);
             Assert.Equal(1, Run("QRcode", "Kim_12345", "/nonexistent/printer", "9600", "a", "b", "c").Item1);
             Assert.Equal(1, Print("Pdf417").Item1);
+            Assert.Equal(1, Print("QRcode", "Kim12345").Item1);
         }
 
         // Starts the program as the kiosk does and returns its exit code and console output.
@@ -68,7 +69,7 @@ namespace csKioskRollPrt.Tests
         }
 
         // Runs the program on a socat pty standing in for the printer; returns what reached it.
-        private static (int, byte[]) Print(string codeGubun)
+        private static (int, byte[]) Print(string codeGubun, string data = "Kim_12345")
         {
             string dir = Directory.CreateTempSubdirectory().FullName;
             string port = Path.Combine(dir, "printer"), slip = Path.Combine(dir, "slip.bin");
@@ -76,7 +77,7 @@ namespace csKioskRollPrt.Tests
             using Process socat = Process.Start("socat", $"-u pty,raw,echo=0,link={port} OPEN:{slip},creat");
             SpinWait.SpinUntil(() => File.Exists(port), 5000);
 
-            int exitCode = Run(codeGubun, "Kim_12345", port, "9600", jMents[0], jMents[1], jMents[2]).Item1;
+            int exitCode = Run(codeGubun, data, port, "9600", jMents[0], jMents[1], jMents[2]).Item1;
 
             Thread.Sleep(300);
             socat.Kill();
