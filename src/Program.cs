@@ -62,8 +62,8 @@ namespace csKioskRollPrt
         /// </summary>
         public bool NewPrintQrBarCode(string codeGubun, string data, string port, int portSpeed, string jMent01, string jMent02, string jMent03 = "")
         {
-            // The port is opened before codeGubun is checked, so an unknown code still opens it;
-            // that case and an exception thrown while printing close it again.
+            // The port is opened before codeGubun is checked, so an unknown code still opens it,
+            // and then closes it again, as an exception thrown while printing does.
             handle = CsnPrinterLibs.CsnPrinterLibs.Port_OpenCOMIO(port, portSpeed, 0, 0, 8, 0);
 
             try
