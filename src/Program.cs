@@ -100,7 +100,11 @@ namespace csKioskRollPrt
 
                     // Main exits with 1 when this returns false.
                     default:
-                        if (handle != 0) CsnPrinterLibs.CsnPrinterLibs.Port_ClosePort(handle);
+                        if (handle != 0)
+                        {
+                            CsnPrinterLibs.CsnPrinterLibs.Port_ClosePort(handle);
+                        }
+
                         return false;
 
                 }
